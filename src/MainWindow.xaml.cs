@@ -485,7 +485,7 @@ namespace MineTec
         {
             // Other messages, and hotkeys that arrive while closing or signing out, are left
             // unhandled.
-            if (msg != NativeInput.WM_HOTKEY || _isClosing || _isLoggingOut || DataContext is not MainViewModel vm)
+            if (msg != NativeInput.WmHotKey || _isClosing || _isLoggingOut || DataContext is not MainViewModel vm)
                 return IntPtr.Zero;
 
             // Every WM_HOTKEY is marked handled, including unknown ids, which the switch ignores.

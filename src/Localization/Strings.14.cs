@@ -15,7 +15,7 @@ namespace MineTec.Localization;
 /// Static holder for the localized tables, so callers reach them without creating an instance; the
 /// only member here is the private Chinese table.
 /// </summary>
-internal static class Strings
+internal static partial class Strings
 {
     /// <summary>
     /// Each call allocates a new dictionary, so a caller that edits the result changes only its own

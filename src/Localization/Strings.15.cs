@@ -569,14 +569,5 @@ namespace MineTec.Localization
         internal static readonly string[] SpeechLanguageCodes =
             { "en", "zh", "hi", "es", "ar", "fr", "pt", "ru", "id", "de", "ja", "tr", "vi", "ko", "it", "th",
               "ms", "pl", "uk", "nl", "ro", "el", "cs", "hu", "sv", "he", "da", "fi", "no", "lt" };
-
-        /// <summary>
-        /// The outer dictionary maps strings to inner string-to-string dictionaries. Its only
-        /// assignment is the Build result in the static constructor, so it is never null once
-        /// Strings is usable. Being readonly stops the field from being reassigned, but it does not
-        /// make the dictionaries read-only: their entries can still be changed through this
-        /// reference.
-        /// </summary>
-        internal static readonly Dictionary<string, Dictionary<string, string>> Tables;
     }
 }

@@ -14,9 +14,6 @@ internal static partial class Strings
     internal static readonly UiLanguage[] Languages;
 
     internal static readonly HashSet<string> RightToLeft;
-    private static readonly string[][] Rows;
-
-    internal static readonly string[] SpeechLanguageCodes;
     internal const int RecentLanguageLimit = 5;
 
     internal static readonly IReadOnlyDictionary<string, IReadOnlyDictionary<string, string>> Tables;

@@ -12,3 +12,7 @@ public interface ISpeechSynthesisProtocol
     string KeepAlive();
     SynthesisMessage MapResponse(WebSocketMessageType type, byte[] payload);
 }
+
+/// <summary>One answer of the synthesis socket: the stream it belongs to (null when it names
+/// none), its decoded audio, and whether that stream has terminated.</summary>
+public sealed record SynthesisMessage(string? StreamId, byte[]? Audio, bool Terminated);

@@ -7,10 +7,13 @@
  * StartAsync, and DisposeAsync performs the shutdown once. Any worker failure cancels the shared
  * token source and raises Faulted, and only the first failure is reported.
  */
+using System.Text;
+using System.Threading.Channels;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
+using Newtonsoft.Json.Linq;
 using MineTec.Localization;
 
 namespace MineTec.Services;
@@ -54,6 +57,7 @@ public sealed class LiveSpeechPipeline : IAsyncDisposable
     /// </summary>
     private readonly BoundedSpeechQueue<string> _text = new(32);
     private readonly UtteranceAssembler _utterances = new();
+    private readonly CaptionFileLogger _log = new(); // this run's conversation log
     /// <summary>
     /// One source is shared by every worker and is cancelled by Fail, by the caller's token or by
     /// the stop sequence.
@@ -117,7 +121,10 @@ public sealed class LiveSpeechPipeline : IAsyncDisposable
         };
         _stt.FinalWithSpeaker += (original, translated, speaker) =>
         {
-            if (!_cts.IsCancellationRequested) FinalText?.Invoke(original, translated, speaker);
+            if (_cts.IsCancellationRequested) return;
+            _log.WriteSpeechToText(original);
+            _log.WriteTranslation(translated);
+            FinalText?.Invoke(original, translated, speaker);
         };
         _stt.TranslationReceived += text =>
         {
@@ -290,6 +297,7 @@ public sealed class LiveSpeechPipeline : IAsyncDisposable
         }
         finally
         {
+            await _log.CompleteAsync();
             _registration.Dispose();
             _cts.Dispose();
         }
@@ -307,14 +315,15 @@ public sealed class LiveSpeechPipeline : IAsyncDisposable
         options ??= SpeechOptions.Default;
         _micOpen = _feature == LiveFeature.Speak ? options.MicOpen : null;
         if (!_prepared) throw new InvalidOperationException("Prepare must precede Start.");
+        if (!_log.StartSession()) throw new SpeechPipelineException(Loc.T("Err_LogFile"));
         _registration = token.Register(() => _cts.Cancel());
         _sameLanguage = inputLanguage == outputLanguage;
         CancellationToken ct = _cts.Token;
         _stt.SetSessionId(sessionId);
-        // Translation is requested only when synthesis exists, and diarization and speaker labels
-        // only for Listen.
+        // Translation is requested whenever the languages differ, and diarization and speaker
+        // labels only for Listen.
         await _stt.Connect(sttKey, inputLanguage, outputLanguage,
-                _capture.Format, ct, translate: _tts is not null,
+                _capture.Format, ct, translate: !_sameLanguage,
                 diarize: _feature == LiveFeature.Listen, model: models.Recognition,
                 options: options with { SpeakerLabels = options.SpeakerLabels && _feature == LiveFeature.Listen });
         if (_tts is not null)
@@ -388,4 +397,183 @@ public sealed class LiveSpeechPipeline : IAsyncDisposable
         ct.ThrowIfCancellationRequested();
         _capture.Start();
     }
+}
+
+internal static class FinalCaptionResults
+{
+	internal static (string Original, string Translated) Extract(JObject response)
+	{
+
+		JToken err_code = response["error_code"];
+		bool error = err_code != null && err_code.Type != JTokenType.Null
+			|| !string.IsNullOrWhiteSpace(response["error_message"]?.ToString());
+		if (error || response["tokens"] as JArray is not JArray array)
+		{
+
+			return ("", "");
+		}
+
+		var original = new StringBuilder();
+		var translation = new StringBuilder();
+		foreach (JToken token in array)
+		{
+			if (token is not JObject item)
+			{
+
+				continue;
+			}
+
+			JToken is_final = item["is_final"];
+			if (is_final == null || is_final.Type != JTokenType.Boolean || !item["is_final"].Value<bool>())
+			{
+
+				continue;
+			}
+
+			JToken text = item["text"];
+			if (text == null || text.Type != JTokenType.String)
+			{
+
+				continue;
+			}
+
+			string value = item["text"].Value<string>();
+			if (value == "<end>" || value == "<fin>")
+			{
+
+				continue;
+			}
+
+			string role = item["translation_status"]?.Value<string>();
+			if (role == null || role == "none" || role == "original")
+			{
+				original.Append(value);
+			}
+			else if (role == "translation")
+			{
+
+				translation.Append(value);
+			}
+		}
+		return (original.ToString(), translation.ToString());
+	}
+}
+
+public sealed class SpeechPipelineException : Exception
+{
+	public SpeechPipelineException(string message) : base(message)
+	{
+	}
+}
+
+public sealed class BoundedSpeechQueue<T>
+{
+	public BoundedSpeechQueue(int capacity)
+	{
+		if (capacity <= 0)
+		{
+			throw new ArgumentOutOfRangeException(nameof(capacity));
+		}
+
+		_channel = System.Threading.Channels.Channel.CreateBounded<T>(new BoundedChannelOptions(capacity)
+		{
+			SingleReader = true,
+			SingleWriter = false,
+			FullMode = BoundedChannelFullMode.Wait,
+			AllowSynchronousContinuations = false
+		});
+	}
+
+	public void Enqueue(T value)
+	{
+		if (!_channel.Writer.TryWrite(value))
+		{
+			throw new SpeechPipelineException(Localization.Loc.T("Err_QueueFull"));
+		}
+	}
+
+	public IAsyncEnumerable<T> ReadAllAsync(CancellationToken token)
+	{
+		return _channel.Reader.ReadAllAsync(token);
+	}
+
+	public void Complete()
+	{
+		_channel.Writer.TryComplete();
+	}
+
+	private readonly Channel<T> _channel;
+}
+
+public sealed class UtteranceAssembler
+{
+	public static readonly TimeSpan SentenceDelay = TimeSpan.FromMilliseconds(150);
+
+	public static readonly TimeSpan EndpointDelay = TimeSpan.FromMilliseconds(500);
+
+	public static readonly TimeSpan IdleDelay = TimeSpan.FromMilliseconds(1500);
+
+	public void Add(string delta, DateTime now)
+	{
+		if (string.IsNullOrEmpty(delta))
+		{
+
+			return;
+		}
+		lock (_gate)
+		{
+			_pending.Append(delta);
+			string text = _pending.ToString().TrimEnd();
+			bool punctuationComplete = text.Length > 0 && ".?!。？！…".Contains(text[text.Length - 1]);
+			_flushAt = now + (punctuationComplete ? SentenceDelay : IdleDelay);
+		}
+	}
+
+	public void Endpoint(DateTime now)
+	{
+		lock (_gate)
+		{
+			if (_pending.Length == 0)
+			{
+
+				return;
+			}
+
+			DateTime flushAt = now + EndpointDelay;
+			if (flushAt < _flushAt)
+			{
+
+				_flushAt = flushAt;
+			}
+		}
+	}
+
+	public string TakeDue(DateTime now, bool force = false)
+	{
+		lock (_gate)
+		{
+			if (_pending.Length == 0 || !force && now < _flushAt)
+			{
+
+				return null;
+			}
+
+			string text = _pending.ToString().Trim();
+			_pending.Clear();
+			_flushAt = DateTime.MaxValue;
+			if (text.Length != 0)
+			{
+
+				return text;
+			}
+
+			return null;
+		}
+	}
+
+	private readonly object _gate = new object();
+
+	private readonly StringBuilder _pending = new StringBuilder();
+
+	private DateTime _flushAt = DateTime.MaxValue;
 }

@@ -304,6 +304,12 @@ public sealed partial class ProcessLoopbackCapture : IDisposable
         }
     }
 
+    /// <summary>COM marker interface: the object may be called from any apartment.</summary>
+    [ComImport, Guid("94ea2b94-e9cc-49e0-c0ff-ee64ca8f5b90"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    private interface IAgileObject
+    {
+    }
+
     [ComImport, Guid("72A22D78-CDE4-431D-B8CC-843A71199B6D"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     private interface IActivateAudioInterfaceAsyncOperation
     {

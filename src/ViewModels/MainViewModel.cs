@@ -496,7 +496,7 @@ namespace MineTec.ViewModels
             }
             catch (SessionExpiredException)
             {
-                _diagnostics.Warning("VOICES_SESSION_EXPIRED", message: new { endpoint = "voices.php" });
+                _diagnostics.Warning("VOICES_SESSION_EXPIRED", details: new { endpoint = "voices.php" });
                 if (_disposed)
                     return;
 
@@ -523,7 +523,7 @@ namespace MineTec.ViewModels
             }
             catch (Exception ex)
             {
-                _diagnostics.Warning("VOICES_UNAVAILABLE", message: new { errorType = ex.GetType().Name });
+                _diagnostics.Warning("VOICES_UNAVAILABLE", details: new { errorType = ex.GetType().Name });
             }
             finally
             {
@@ -682,7 +682,7 @@ namespace MineTec.ViewModels
             var progress = new Progress<string>(message => Status = message);
             try
             {
-                var result = await VirtualCableInstaller.InstallAsync(progress);
+                var result = await VirtualCableInstaller.InstallAsync(progress, CancellationToken.None);
                 Status = result switch
                 {
                     VirtualCableInstallResult.AlreadyInstalled => Loc.T("Cable_Already"),
@@ -1063,7 +1063,7 @@ namespace MineTec.ViewModels
                 // path, so any session id stays on the run.
                 run.Running = false;
                 await StopLocalAsync(run);
-                _diagnostics.Warning("EMAIL_NOT_ALLOWED", message: new { endpoint = ex.Endpoint, error = "email_not_allowed", feature = run.Feature.ToString() });
+                _diagnostics.Warning("EMAIL_NOT_ALLOWED", details: new { endpoint = ex.Endpoint, error = "email_not_allowed", feature = run.Feature.ToString() });
                 OnEmailNotAllowed(run);
             }
             catch (Exception ex)
@@ -1469,12 +1469,12 @@ namespace MineTec.ViewModels
                 // Active runs keep subtracting their billed time from this new figure.
                 if (remaining is { } minutes)
                     SetServerBalance(minutes);
-                _diagnostics.Info("SUMMARY_OK", message: new { chars = text.Length });
+                _diagnostics.Info("SUMMARY_OK", details: new { chars = text.Length });
                 return (summary, null);
             }
             catch (MeetingSummaryException ex)
             {
-                _diagnostics.Warning("SUMMARY_FAILED", message: new { reason = ex.Reason });
+                _diagnostics.Warning("SUMMARY_FAILED", details: new { reason = ex.Reason });
                 // Known server reasons map to their own message keys; any other reason gets the
                 // generic failure text.
                 var key = ex.Reason switch
@@ -1496,7 +1496,7 @@ namespace MineTec.ViewModels
             }
             catch (Exception ex)
             {
-                _diagnostics.Warning("SUMMARY_FAILED", message: new { reason = ex.GetType().Name });
+                _diagnostics.Warning("SUMMARY_FAILED", details: new { reason = ex.GetType().Name });
                 return (null, Loc.T("Sum_Failed"));
             }
         }
@@ -1646,7 +1646,7 @@ namespace MineTec.ViewModels
             var update = await new AuthService().CheckForUpdateAsync();
             AvailableUpdate = update;
             if (update != null)
-                _diagnostics.Info("UPDATE_AVAILABLE", message: new { version = update.Latest.ToString(), update.Mandatory });
+                _diagnostics.Info("UPDATE_AVAILABLE", details: new { version = update.Latest.ToString(), update.Mandatory });
             return update;
         }
     }

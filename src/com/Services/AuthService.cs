@@ -39,6 +39,46 @@ namespace MineTec.com.Services
         }
     }
 
+    /// <summary>
+    /// Thrown when the server answers HTTP 401: the stored session is no longer valid.
+    /// </summary>
+    public sealed class SessionExpiredException : Exception
+    {
+        public SessionExpiredException(string endpoint)
+            : base(Loc.T("Err_InvalidLogin"))
+        {
+            Endpoint = endpoint;
+        }
+
+        public string Endpoint { get; }
+    }
+
+    /// <summary>
+    /// Thrown when voices.php cannot give a catalog; the reason says why ("network", "HTTP 500"…).
+    /// </summary>
+    public sealed class VoicesUnavailableException : Exception
+    {
+        public VoicesUnavailableException(string reason)
+            : base("The voice catalog is unavailable: " + reason)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Thrown when summarize.php gives no summary; Reason is "not_available",
+    /// "insufficient_minutes", "too_long" or "failed".
+    /// </summary>
+    public sealed class MeetingSummaryException : Exception
+    {
+        public MeetingSummaryException(string reason)
+            : base("The meeting summary failed: " + reason)
+        {
+            Reason = reason;
+        }
+
+        public string Reason { get; }
+    }
+
     public sealed class AuthService
     {
         private const string AuthBaseUrl = "https://www.minetec.example/livecaption/auth/";

@@ -144,7 +144,7 @@ namespace MineTec.com.View
             {
                 // Sends only the endpoint and a fixed error code; neither the address nor the
                 // exception message is included.
-                Diagnostics.Warning("EMAIL_NOT_ALLOWED", data: new
+                Diagnostics.Warning("EMAIL_NOT_ALLOWED", details: new
                 {
                     endpoint = ex.Endpoint,
                     error = "email_not_allowed"

@@ -1,6 +1,5 @@
 using MineTec.com.Models;
 using MineTec.com.Services;
-using MineTec.Controls;
 using System.Windows;
 using System.Windows.Media.Animation;
 using System.Windows.Shell;

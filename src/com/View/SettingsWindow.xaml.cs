@@ -76,7 +76,7 @@ namespace MineTec.com.View
                 _original = _vm?.CaptureSettings();
 
                 // A lista de vozes é atualizada ao abrir, começando pela cache.
-                _vm?.RefreshVoicesAsync(useCache: true);
+                _vm?.RefreshVoicesAsync(force: false);
             };
             // "Cancelar", o X e Alt+F4 desfazem as alterações em direto (cor de fundo, tamanho da janela, …).
             Closing += RestoreOnCancel;
