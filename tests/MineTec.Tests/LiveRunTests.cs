@@ -25,7 +25,7 @@ public class LiveRunTests
     /// <summary>Connects recognition with the key and options a start answer gives, as the pipeline does,
     /// and records its events in order.</summary>
     internal static async Task<(SonioxSttService Stt, List<string> Events, Task Receive, TaskCompletionSource Ended)> ListenAsync(
-        string key, CancellationToken token, SpeechOptions? options = null)
+        string key, CancellationToken token, SpeechOptions? options = null, int ends = 1)
     {
         var stt = new SonioxSttService();
         var events = new List<string>();
@@ -33,7 +33,7 @@ public class LiveRunTests
         stt.PartialTranscript += (text, speaker) => events.Add($"caption {speaker}:{text}");
         stt.TranslationReceived += text => events.Add("translation " + text);
         stt.FinalWithSpeaker += (original, translated, speaker) => events.Add($"final {speaker}:{original}|{translated}");
-        stt.EndpointDetected += () => { events.Add("end"); ended.TrySetResult(); };
+        stt.EndpointDetected += () => { events.Add("end"); if (events.Count(e => e == "end") == ends) ended.TrySetResult(); };
         await stt.Connect(key, "en", "vi", Pcm16, token, translate: true, diarize: true,
             model: SpeechModels.Default.Recognition, options: options ?? new SpeechOptions { SpeakerLabels = true });
         return (stt, events, stt.ReceiveLoop(token), ended);
@@ -127,19 +127,23 @@ public class LiveRunTests
     }
 
     [Fact]
-    public async Task Recognition_WithoutSpeakerLabels_KeepsSpeakerForTranscriptOnly()
+    public async Task Recognition_WithoutSpeakerLabels_KeepsSpeakerForTranscriptOnly_AndStartsNewLineAfterEnd()
     {
         var session = await Stub.SignInAsync("labels@example.com", minutes: 5);
         var start = await new AuthService().StartLiveCaptionAsync(session, "listen", false, null);
         using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(10));
         var (stt, events, _, ended) = await ListenAsync(start["api_key"]!.Value<string>()!, cts.Token,
-            new SpeechOptions { Context = SpeechContext.Parse("Acme") });
-        foreach (var frame in new[] { Tone(300, 200), Tone(0, 200) })
+            new SpeechOptions { Context = SpeechContext.Parse("Acme") }, ends: 2);
+        foreach (var frame in new[] { Tone(300, 200), Tone(0, 200), Tone(600, 200), Tone(0, 200) })
             await stt.SendAudio(frame, cts.Token);
         await ended.Task.WaitAsync(cts.Token);
         cts.Cancel();
         await stt.Stop();
-        Assert.Equal(new[] { "caption : 300Hz", "final 1: 300Hz| [vi] 300Hz", "caption : 300Hz", "translation  [vi] 300Hz", "end" }, events);
+        Assert.Equal(new[]
+        {
+            "caption : 300Hz", "final 1: 300Hz| [vi] 300Hz", "caption : 300Hz", "translation  [vi] 300Hz", "end",
+            "caption : 600Hz", "final 1: 600Hz| [vi] 600Hz", "caption : 600Hz", "translation  [vi] 600Hz", "end",
+        }, events);
     }
 
     [Fact]
