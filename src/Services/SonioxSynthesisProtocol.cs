@@ -11,7 +11,7 @@ namespace MineTec.Services;
 public sealed class SonioxSynthesisProtocol : ISpeechSynthesisProtocol
 {
     public const string Model = "tts-rt-v2";
-    public Uri Endpoint => new Uri("wss://tts-rt.soniox.com/tts-websocket");
+    public Uri Endpoint { get; internal init; } = new Uri("wss://tts-rt.soniox.com/tts-websocket");
     public WaveFormat OutputFormat { get; } = new(24000, 16, 1);
 
     public void Authenticate(ClientWebSocket socket, string temporaryKey)
