@@ -78,7 +78,7 @@ public class LiveRunTests
         var session = await Stub.SignInAsync("unpaid@example.com");
         var error = await Assert.ThrowsAsync<Exception>(() => new AuthService().StartLiveCaptionAsync(session, "speak", true, "Emma"));
         Assert.Contains("HTTP 402", error.Message);
-        Assert.Empty(Stub.Store.LiveSessions.Values.Where(l => l.Account.Email == "unpaid@example.com"));
+        Assert.DoesNotContain(Stub.Store.LiveSessions.Values, l => l.Account.Email == "unpaid@example.com");
     }
 
     [Fact]
