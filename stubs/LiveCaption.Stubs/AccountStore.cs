@@ -19,7 +19,7 @@ public sealed class LiveSession
     public required Account Account { get; init; }
     public required string SpeechKey { get; init; }
     public string? VoiceKey { get; init; }
-    public DateTime ChargedUntilUtc { get; set; }
+    public DateTime StartedUtc { get; init; }
     public bool Stopped { get; set; }
 }
 
@@ -47,21 +47,22 @@ public sealed class AccountStore
         var live = new LiveSession
         {
             Id = Interlocked.Increment(ref _nextLive), Account = account, SpeechKey = NewSecret(),
-            VoiceKey = voice ? NewSecret() : null, ChargedUntilUtc = DateTime.UtcNow,
+            VoiceKey = voice ? NewSecret() : null, StartedUtc = DateTime.UtcNow,
         };
         LiveSessions[live.Id] = live;
         return live;
     }
 
-    /// <summary>Counts the minutes since the last charge down from the account, never below zero.</summary>
-    public decimal Charge(LiveSession live)
+    /// <summary>Minutes the session has run so far, not yet charged.</summary>
+    public static decimal Running(LiveSession live) => (decimal)(DateTime.UtcNow - live.StartedUtc).TotalMinutes;
+
+    /// <summary>Charges the session's whole time from the account once, never below zero, and ends it.</summary>
+    public decimal Settle(LiveSession live)
     {
         lock (live.Account)
         {
-            var now = DateTime.UtcNow;
-            if (!live.Stopped)
-                live.Account.Minutes = Math.Max(0, live.Account.Minutes - (decimal)(now - live.ChargedUntilUtc).TotalMinutes);
-            live.ChargedUntilUtc = now;
+            if (!live.Stopped) live.Account.Minutes = Math.Max(0, live.Account.Minutes - Running(live));
+            live.Stopped = true;
             return Math.Round(live.Account.Minutes, 2);
         }
     }

@@ -3,5 +3,5 @@
 using LiveCaption.Stubs;
 
 var app = StubServer.Create(args, new AccountStore());
-if (!app.Urls.Any()) app.Urls.Add("http://127.0.0.1:5080");
+if (app.Configuration["urls"] is null) app.Urls.Add("http://127.0.0.1:5080");
 app.Run();

@@ -94,20 +94,19 @@ public static class StubServer
         app.MapPost(Api + "heartbeat.php", async (HttpContext ctx) =>
         {
             if (Live(Session(ctx, store), await Body(ctx), store) is not { } live) return Unauthorized();
-            var remaining = store.Charge(live);
+            // The settled balance; the session's running time is charged only at stop.php.
+            var remaining = Math.Round(live.Account.Minutes, 2);
+            bool left = !live.Stopped && live.Account.Minutes - AccountStore.Running(live) > 0;
             return Reply(200, new()
             {
-                ["success"] = remaining > 0, ["remaining_minutes"] = remaining,
-                ["error"] = remaining > 0 ? null : "insufficient_minutes",
+                ["success"] = left, ["remaining_minutes"] = remaining, ["error"] = left ? null : "insufficient_minutes",
             });
         });
 
         app.MapPost(Api + "stop.php", async (HttpContext ctx) =>
         {
             if (Live(Session(ctx, store), await Body(ctx), store) is not { } live) return Unauthorized();
-            var remaining = store.Charge(live);
-            live.Stopped = true;
-            return Reply(200, new() { ["success"] = true, ["remaining_minutes"] = remaining });
+            return Reply(200, new() { ["success"] = true, ["remaining_minutes"] = store.Settle(live) });
         });
 
         app.MapGet(Api + "voices.php", (HttpContext ctx) =>

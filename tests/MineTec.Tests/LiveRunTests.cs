@@ -99,17 +99,32 @@ public class LiveRunTests
     }
 
     [Fact]
-    public async Task Heartbeat_ReportsMinutesCountedDown()
+    public async Task Heartbeat_ReportsSettledMinutes_AndRefusesUsedUpRun()
     {
+        var auth = new AuthService();
         var session = await Stub.SignInAsync("beat@example.com", minutes: 10);
-        var start = await new AuthService().StartLiveCaptionAsync(session, "listen", false, null);
+        var start = await auth.StartLiveCaptionAsync(session, "listen", false, null);
+        var shortSession = await Stub.SignInAsync("short-beat@example.com", minutes: 0.3m);
+        var shortStart = await auth.StartLiveCaptionAsync(shortSession, "listen", false, null);
+        var spool = Path.Combine(Path.GetTempPath(), "minetec-beat-" + Guid.NewGuid().ToString("N") + ".jsonl");
+        using var diagnostics = new DiagnosticLogger(Stub.Url("livecaption/diagnostic-log.php"), () => null, spool);   // kept, not sent
         using var heartbeat = new HeartbeatService(Stub.Url("livecaption/heartbeat.php"), session, start["session_id"]!.Value<int>());
+        using var shortHeartbeat = new HeartbeatService(Stub.Url("livecaption/heartbeat.php"), shortSession,
+            shortStart["session_id"]!.Value<int>(), diagnostics);
         var reported = new TaskCompletionSource<decimal>();
         heartbeat.RemainingMinutesUpdated += minutes => reported.TrySetResult(minutes);
+        var shortReported = new TaskCompletionSource<decimal>();
+        shortHeartbeat.RemainingMinutesUpdated += minutes => shortReported.TrySetResult(minutes);
         heartbeat.Start();
-        var remaining = await reported.Task.WaitAsync(TimeSpan.FromSeconds(40));
+        shortHeartbeat.Start();
+
+        Assert.Equal(10m, await reported.Task.WaitAsync(TimeSpan.FromSeconds(40)));
+        Assert.Equal(0.3m, await shortReported.Task.WaitAsync(TimeSpan.FromSeconds(10)));
         await heartbeat.StopAsync();
-        Assert.InRange(remaining, 9.3m, 9.5m);
+        await shortHeartbeat.StopAsync();
+        Assert.Contains(File.ReadAllLines(spool), e => e.Contains("\"HEARTBEAT_FAILED\"") && e.Contains("insufficient_minutes"));
+        var stop = await auth.StopLiveCaptionAsync(session, start["session_id"]!.Value<int>());
+        Assert.InRange(stop["remaining_minutes"]!.Value<decimal>(), 9.4m, 9.5m);
     }
 
     [Fact]
