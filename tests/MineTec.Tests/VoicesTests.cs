@@ -15,9 +15,13 @@ public class VoicesTests
         Assert.False(catalog.MyVoice!.Available);
 
         VoiceCatalog.SaveCache(catalog, session.UserId);
-        Assert.NotNull(VoiceCatalog.LoadCache(session.UserId)!.Response.MyVoice);
-        var other = VoiceCatalog.LoadCache("someone-else")!.Response;
+        var own = VoiceCatalog.LoadCache(session.UserId)!;
+        Assert.NotNull(own.Response.MyVoice);
+        Assert.True(DateTime.UtcNow - own.FetchedAtUtc < VoiceCatalog.RefreshInterval);   // throttles the refresh
+        var otherCache = VoiceCatalog.LoadCache("someone-else")!;
+        var other = otherCache.Response;
         Assert.Null(other.MyVoice);
+        Assert.True(DateTime.UtcNow - otherCache.FetchedAtUtc >= VoiceCatalog.RefreshInterval);   // refresh due
         Assert.Equal(catalog.Voices.Select(v => v.Id), other.Voices.Select(v => v.Id));
 
         var options = new[] { VoiceOption.Mine(catalog.MyVoice!) }.Concat(catalog.Voices.Select(VoiceOption.Stock)).ToList();

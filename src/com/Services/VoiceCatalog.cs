@@ -2,8 +2,8 @@
  * Keeps the built-in voice names and a per-user JSON cache of the server's voice response.
  * Sanitize is the single filter. LoadCache runs it on whatever it reads from disk, so entries with
  * malformed, reserved or repeated ids never reach callers. The cache file stores the user id it
- * was saved for and a UTC timestamp. On load, a user mismatch strips only the personal voice, and
- * the timestamp is returned so it can be compared with RefreshInterval.
+ * was saved for and a UTC timestamp. On load, the timestamp is returned so it can be compared with
+ * RefreshInterval; a user mismatch strips the personal voice and does not count as a fetch.
  */
 using System;
 using System.IO;
@@ -103,9 +103,9 @@ public static class VoiceCatalog
             if (file?.Response == null) return null;
             var response = Sanitize(file.Response);
             // A cache saved for a different user, including null versus non-null, keeps the shared
-            // voices but drops the personal voice.
+            // voices but drops the personal voice, and leaves this user's first refresh due.
             if (file.UserId != userId) response.MyVoice = null;
-            return new Cached(response, file.FetchedAtUtc);
+            return new Cached(response, file.UserId == userId ? file.FetchedAtUtc : DateTime.MinValue);
         }
         catch { return null; }
     }
