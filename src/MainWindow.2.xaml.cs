@@ -139,7 +139,9 @@ namespace MineTec
             }
 
             UpdateChecks();
-            Loc.Instance.PropertyChanged += (_, _) => UpdateChecks();
+            System.ComponentModel.PropertyChangedEventHandler onLanguageChanged = (_, _) => UpdateChecks();
+            Loc.Instance.PropertyChanged += onLanguageChanged;
+            Closed += (_, _) => Loc.Instance.PropertyChanged -= onLanguageChanged;
         }
 
         private void QueueMinutesWarning()
