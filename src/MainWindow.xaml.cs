@@ -198,7 +198,9 @@ namespace MineTec
             SyncChecks();
             // Check marks follow any Loc change, whatever caused it, so only the active language
             // stays checked.
-            Loc.Instance.PropertyChanged += (_, _) => SyncChecks();
+            System.ComponentModel.PropertyChangedEventHandler onLocChanged = (_, _) => SyncChecks();
+            Loc.Instance.PropertyChanged += onLocChanged;
+            Closed += (_, _) => Loc.Instance.PropertyChanged -= onLocChanged;
         }
 
         private void QueueMinutesWarning()
