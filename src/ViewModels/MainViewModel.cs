@@ -517,9 +517,9 @@ namespace MineTec.ViewModels
             }
             catch (EmailNotAllowedException)
             {
-                // Passing _listen means OnEmailNotAllowed defers the sign-out only when the Speak
+                // The run passed is chosen so OnEmailNotAllowed defers the sign-out while either
                 // run is active.
-                if (!_disposed) OnEmailNotAllowed(_listen);
+                if (!_disposed) OnEmailNotAllowed(_listen.Active ? _speak : _listen);
             }
             catch (Exception ex)
             {
@@ -547,6 +547,7 @@ namespace MineTec.ViewModels
 
         private readonly DispatcherTimer _pttTimer =
             new() { Interval = TimeSpan.FromMilliseconds(100) };
+        private System.ComponentModel.PropertyChangedEventHandler? _locChanged;
 
         /// The low-minutes threshold until a start response sends its own.
         /// "Low" is always `> 0 AND <= threshold`; at 0 the alert is off:
@@ -1226,6 +1227,10 @@ namespace MineTec.ViewModels
             {
                 EndBusy();
                 RefreshRunState();
+                // A sign-out deferred by an email rejection is requested once no run is active.
+                if (_emailNotAllowed && !_disposed && !_listen.Active && !_speak.Active)
+                    Application.Current?.Dispatcher.BeginInvoke(() =>
+                        SignOutRequired?.Invoke(Loc.T("Err_EmailNotAllowed")));
             }
         }
 
@@ -1402,6 +1407,7 @@ namespace MineTec.ViewModels
             // ignore later calls while shutdown awaits.
             if (_disposed) return;
             _disposed = true;
+            Loc.Instance.PropertyChanged -= _locChanged;
             // Stopping the timer before StopAsync prevents a quota stop from racing the shutdown
             // stop.
             _minuteTimer.Stop();
@@ -1579,7 +1585,8 @@ namespace MineTec.ViewModels
             };
             // Any change that Loc.Instance reports recomputes the hint, which is built from the
             // key's display name.
-            Loc.Instance.PropertyChanged += (_, _) => OnPropertyChanged(nameof(PushToTalkHint));
+            _locChanged = (_, _) => OnPropertyChanged(nameof(PushToTalkHint));
+            Loc.Instance.PropertyChanged += _locChanged;
         }
 
         // ----- low-minutes alert -----
