@@ -29,6 +29,10 @@ public class MeetingTests
         var (summary, remaining) = await new AuthService().SummarizeMeetingAsync(session, text, "en");
         Assert.Equal("2 lines. Opening: [00:00] Speaker 1: Good morning.", summary);
         Assert.Equal(2m, remaining);
+
+        System.Globalization.CultureInfo.CurrentCulture = new("de-DE");   // a decimal comma on this machine
+        var commaSession = await Stub.SignInAsync("summary-de@example.com", minutes: 3.5m);
+        Assert.Equal(2.5m, (await new AuthService().SummarizeMeetingAsync(commaSession, text, "en")).Remaining);
     }
 
     [Fact]

@@ -367,7 +367,7 @@ namespace MineTec.com.Services
                     || string.IsNullOrWhiteSpace(summary))
                     throw new MeetingSummaryException("failed");
 
-                decimal? remaining = decimal.TryParse(json["remaining_minutes"]?.ToString(),
+                decimal? remaining = decimal.TryParse((json["remaining_minutes"] as JValue)?.ToString(System.Globalization.CultureInfo.InvariantCulture),
                     System.Globalization.NumberStyles.Float,
                     System.Globalization.CultureInfo.InvariantCulture,
                     out var value) ? value : null;
