@@ -64,6 +64,12 @@ namespace MineTec.com.View
             // Runs for every kind of change, so a reset from Clear in the main window also brings
             // back the empty-state text.
             UpdateEmpty();
+            // A summary of lines that are now gone no longer applies, so it is hidden and emptied.
+            if (_vm.Meeting.IsEmpty)
+            {
+                SummaryPanel.Visibility = Visibility.Collapsed;
+                SummaryText.Text = "";
+            }
             // Follow the newest line, but only when already at the bottom — never yank a
             // reader away from a line they are re-reading somewhere in the middle.
             if (e.Action == NotifyCollectionChangedAction.Add && IsAtBottom())
