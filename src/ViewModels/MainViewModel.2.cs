@@ -578,7 +578,7 @@ public partial class MainViewModel : ObservableObject, IAsyncDisposable
 
     private void UpdateBalance(JObject response)
     {
-        if (decimal.TryParse(response["remaining_minutes"]?.ToString(),
+        if (decimal.TryParse((response["remaining_minutes"] as JValue)?.ToString(CultureInfo.InvariantCulture),
             NumberStyles.Float, CultureInfo.InvariantCulture, out var m)) SetServerBalance(m);
     }
 

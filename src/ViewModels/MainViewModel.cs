@@ -1321,7 +1321,8 @@ namespace MineTec.ViewModels
         /// </summary>
         private void UpdateBalance(Newtonsoft.Json.Linq.JObject response)
         {
-            if (decimal.TryParse(response["remaining_minutes"]?.ToString(), System.Globalization.NumberStyles.Float,
+            if (decimal.TryParse((response["remaining_minutes"] as JValue)?.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                    System.Globalization.NumberStyles.Float,
                     System.Globalization.CultureInfo.InvariantCulture, out var minutes))
                 SetServerBalance(minutes);
         }
@@ -1597,7 +1598,8 @@ namespace MineTec.ViewModels
         {
             // Out-of-range or unparseable values keep the previous threshold. A threshold of 0
             // turns the alert off, because no balance can be both above 0 and at most 0.
-            if (decimal.TryParse(response["low_minutes_warning"]?.ToString(), System.Globalization.NumberStyles.Float,
+            if (decimal.TryParse((response["low_minutes_warning"] as JValue)?.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                    System.Globalization.NumberStyles.Float,
                     System.Globalization.CultureInfo.InvariantCulture, out var threshold)
                 && threshold >= 0 && threshold <= 600)
                 _lowMinutesThreshold = threshold;

@@ -101,6 +101,7 @@ public class LiveRunTests
     [Fact]
     public async Task Heartbeat_ReportsSettledMinutes_AndRefusesUsedUpRun()
     {
+        System.Globalization.CultureInfo.CurrentCulture = new("de-DE");   // a decimal comma on this machine
         var auth = new AuthService();
         var session = await Stub.SignInAsync("beat@example.com", minutes: 10);
         var start = await auth.StartLiveCaptionAsync(session, "listen", false, null);

@@ -111,7 +111,7 @@ namespace MineTec.com.Services
                         // don't report remaining minutes afterward.
                         if (!token.IsCancellationRequested &&
                             decimal.TryParse(
-                                json["remaining_minutes"]?.ToString(),
+                                (json["remaining_minutes"] as JValue)?.ToString(System.Globalization.CultureInfo.InvariantCulture),
                                 System.Globalization.NumberStyles.Float,
                                 System.Globalization.CultureInfo.InvariantCulture,
                                 out var remainingMinutes))
