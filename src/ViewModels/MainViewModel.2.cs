@@ -520,6 +520,9 @@ public partial class MainViewModel : ObservableObject, IAsyncDisposable
         {
             EndBusy();
             RefreshRunState();
+            if (_emailNotAllowed && !_disposed && !_listen.Active && !_speak.Active)
+                Application.Current?.Dispatcher.BeginInvoke(
+                    () => SignOutRequired?.Invoke(Loc.T("Err_EmailNotAllowed")));
         }
     }
 
