@@ -1,5 +1,5 @@
 /*
- * Captures the audio this process and its children play and raises it as 16-bit 48 kHz stereo PCM
+ * Captures the audio that all but this process tree play and raises it as 16-bit 48 kHz stereo PCM
  * byte arrays. Create starts a background MTA thread whose Run activates an audio client,
  * initializes it, fetches the capture service and then completes _ready. Create blocks on that
  * signal and rethrows any activation failure. Capture begins only after Start sets _start; the
@@ -16,7 +16,7 @@ using NAudio.Wave;
 namespace MineTec.Services;
 
 /// <summary>
-/// Captures what this process and its child processes are playing.
+/// Captures what every process except this one and its child processes is playing.
 ///
 /// WASAPI process loopback is exposed through ActivateAudioInterfaceAsync, not the
 /// ordinary IMMDevice path used by Windows Core Audio. The async path needs a raw COM
@@ -198,7 +198,7 @@ public sealed partial class ProcessLoopbackCapture : IDisposable
         {
             ActivationType = 1, // AUDIOCLIENT_ACTIVATION_TYPE_PROCESS_LOOPBACK
             TargetProcessId = (uint)Environment.ProcessId,
-            ProcessLoopbackMode = 1, // this process and any children
+            ProcessLoopbackMode = 1, // every process except this one and its children
         };
         var paramSize = Marshal.SizeOf<ActivationParams>();
         var paramPtr = Marshal.AllocHGlobal(paramSize);
