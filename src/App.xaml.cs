@@ -70,7 +70,7 @@ public partial class App : Application
         }
     }
 
-    protected void OnStartup2(StartupEventArgs e)
+    protected void StartWithLogin(StartupEventArgs e)
     {
         base.OnStartup(e);
 

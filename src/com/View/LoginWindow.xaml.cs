@@ -69,7 +69,7 @@ namespace MineTec.com.View
         /// AuthenticatedSession and DialogResult true, then closes, giving the caller the same
         /// result as a verified code; otherwise it returns and leaves the window as it is.
         /// </summary>
-        public void LoginWindow3()
+        public void SignInWithSavedSession()
         {
             InitializeComponent();
 
@@ -261,8 +261,8 @@ namespace MineTec.com.View
                     return;
                 }
 
-                // Stored before the result is set, so LoginWindow3's AuthSessionStore.Load can
-                // reuse it later.
+                // Stored before the result is set, so SignInWithSavedSession's AuthSessionStore.Load
+                // can reuse it later.
                 AuthSessionStore.Save(session);
                 AuthenticatedSession = session;
 
